@@ -1,5 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 public class PPSound
 {
@@ -53,4 +54,56 @@ class PPSoundClip
 	internal AudioClip audio;
 	internal int refCount;
 	internal WWW loader;
+}
+
+/// <summary>
+/// Plays clips on the AudioSource of its helper GameObject, and hands out counted sounds whose
+/// clips are loaded from the streaming assets and shared per path.
+/// </summary>
+public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSoundManagerHelper>
+{
+	readonly Dictionary<string, PPSound> _sounds = new Dictionary<string, PPSound>();
+	readonly Dictionary<string, PPSoundClip> _clips = new Dictionary<string, PPSoundClip>();
+	AudioSource _source;
+
+	protected override void DoAwake ()
+	{
+		_source = _helper.GetComponent<AudioSource>();
+		if (_source == null)
+			_source = _helper.gameObject.AddComponent<AudioSource>();
+	}
+
+	public void PlaySound (AudioClip clip)
+	{
+		_source.PlayOneShot(clip);
+	}
+
+	/// <summary>
+	/// The id names a file under Application.streamingAssetsPath. Each call counts one more user
+	/// of the sound.
+	/// </summary>
+	public PPSound RequestSound (string id)
+	{
+		PPSound sound;
+		if (!_sounds.TryGetValue(id, out sound))
+		{
+			var path = Path.Combine(Application.streamingAssetsPath, id);
+			PPSoundClip clip;
+			if (!_clips.TryGetValue(path, out clip))
+			{
+				clip = new PPSoundClip { path = path, loader = new WWW("file://" + path) };
+				clip.audio = clip.loader.audioClip;
+				_clips[path] = clip;
+			}
+			++clip.refCount;
+			sound = new PPSound { id = id, clip = clip };
+			_sounds[id] = sound;
+		}
+		++sound.refCount;
+		return sound;
+	}
+}
+
+public class PPSoundManagerHelper : GlobalSingletonHelper<PPSoundManager, PPSoundManagerHelper>
+{
 }

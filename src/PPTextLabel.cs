@@ -444,10 +444,10 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     ref float xMin,
     ref float xMax)
   {
-    x += (float) c.Offset.x * this._scale.x;
+    x += (float) c.Offset.X * this._scale.x;
     // Font y grows downward from the line top, so the quad's bottom edge is pen y minus (offset +
     // height), scaled.
-    y -= ((float) c.Offset.y + (float) c.Height) * this._scale.y;
+    y -= ((float) c.Offset.Y + (float) c.Height) * this._scale.y;
     vertices[vi].Set(x, y, 0.0f);
     vertices[vi + 1].Set(x + (float) c.Width * this._scale.x, y, 0.0f);
     vertices[vi + 2].Set(x + (float) c.Width * this._scale.x, y + (float) c.Height * this._scale.y, 0.0f);
@@ -460,13 +460,13 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       xMax = vertices[vi + 1].x;
     if ((double) vertices[vi + 1].x < (double) xMin)
       xMin = vertices[vi + 1].x;
-    float u = (float) c.Bounds.x / (float) f.TextureSize.x;
+    float u = (float) c.Bounds.X / (float) f.TextureSize.Width;
     // Bitmap font bounds count from the top of the texture, but UV v counts from the bottom, so v
     // is flipped. For example, a texture size of 256 with bounds y 0 and height 32 gives v = 0.875
     // and vHeight = 0.125.
-    float v = 1f - (float) (c.Bounds.y + c.Bounds.height) / (float) f.TextureSize.y;
-    float uWidth = (float) c.Bounds.width / (float) f.TextureSize.x;
-    float vHeight = (float) c.Bounds.height / (float) f.TextureSize.y;
+    float v = 1f - (float) (c.Bounds.Y + c.Bounds.Height) / (float) f.TextureSize.Height;
+    float uWidth = (float) c.Bounds.Width / (float) f.TextureSize.Width;
+    float vHeight = (float) c.Bounds.Height / (float) f.TextureSize.Height;
     uvs[vi].Set(u, v);
     uvs[vi + 1].Set(u + uWidth, v);
     uvs[vi + 2].Set(u + uWidth, v + vHeight);

@@ -38,7 +38,7 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 
 	/// <summary>
 	/// Orders layers from lowest to highest priority: the ground layer first, then by descending
-	/// camera depth, then by ascending ZIndex. Differences within float.Epsilon count as equal.
+	/// camera depth, then by descending ZIndex. Differences within float.Epsilon count as equal.
 	/// </summary>
 	int IComparer<PPTouchLayer>.Compare (PPTouchLayer a, PPTouchLayer b)
 	{
@@ -57,8 +57,9 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 		if (camDiff > float.Epsilon)
 			return -1;
 
-		// On the same camera, a higher ZIndex sorts later and so receives touches first. For
-		// example, a layer at z 60 is tried before one at z 50.
+		// On the same camera, a lower ZIndex sorts later and so receives touches first: it is nearer
+		// a camera that looks along +z. For example, a layer at z 50 is tried before one at z 60,
+		// and the ground layer sits at z 1000.
 		var zDiff = b.ZIndex - a.ZIndex;
 		if (zDiff < -float.Epsilon)
 			return -1;
@@ -141,7 +142,6 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 
 		// A null camera passed here is replaced with the layer's current camera before Update. The
 		// layer is then removed and reinserted because its sort key may have changed.
-		layer.Init (this, z, camera);
 		layer.Update (z, camera ? camera : layer.camera);
 
 		_layers.RemoveAt (index);
@@ -185,6 +185,8 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 
 			--iTouch;
 		}
+
+		SyncMouse ();
 
 		// Escape counts as a cancel for only the topmost enabled layer that accepts cancels. Every
 		// other layer has Canceled cleared.
@@ -249,6 +251,45 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 				removeTouchQueue.Enqueue (touchInfo);
 				break;
 			}
+		}
+	}
+
+	/// <summary>
+	/// The left mouse button is the touch MOUSE_CLICK, treated as SyncTouch treats a finger. The
+	/// pointer is the Hover of the topmost enabled layer that accepts it; the others lose theirs.
+	/// </summary>
+	void SyncMouse ()
+	{
+		var position = Input.mousePosition;
+		PPTouchInfo touchInfo;
+		if (Input.GetMouseButtonDown (0)) {
+			AddTouch (PPTouchInfo.InitMouse (MOUSE_CLICK), position);
+		} else if (touches.TryGetValue (MOUSE_CLICK, out touchInfo)) {
+			var moved = touchInfo.Data.ScreenPosition != (Vector2)position;
+			touchInfo.Data.ScreenPosition = position;
+			touchInfo.Data.Position = touchInfo.Data.Layer.camera.ScreenToWorldPoint (position);
+			touchInfo.Data.State = moved ? PPTouchState.Moved : PPTouchState.Stationary;
+			if (!Input.GetMouseButton (0)) {
+				touchInfo.Data.State = PPTouchState.Ended;
+				removeTouchQueue.Enqueue (touchInfo);
+			}
+		}
+
+		var hovered = false;
+		for (int iLayers = _layers.Count - 1; iLayers >= 0; iLayers--) {
+			var layer = _layers [iLayers];
+			var localPosition = layer.camera.ScreenToWorldPoint (position);
+			if (hovered || !layer.IsEnabled || (layer.AreaCheckDelegate != null && !layer.AreaCheckDelegate (localPosition))) {
+				if (layer.Hover != null)
+					layer.Hover.Release ();
+				layer.Hover = null;
+				continue;
+			}
+			hovered = true;
+			if (layer.Hover == null)
+				layer.SetHover (PPTouchInfo.InitMouse (MOUSE_HOVER));
+			layer.Hover.Data.ScreenPosition = position;
+			layer.Hover.Data.Position = localPosition;
 		}
 	}
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace RalteNex.GameCenter
 {
-	public class GameCenterManager : GlobalSingletonBehaviour<GameCenterManager>
+	public class GameCenterManager : AutoSingletonBehaviour<GameCenterManager>
 	{
 		#region Fields
 

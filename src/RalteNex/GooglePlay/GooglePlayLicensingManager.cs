@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace RalteNex.GooglePlay
 {
-	public sealed class GooglePlayLicensingManager : GlobalSingletonBehaviour<GooglePlayLicensingManager>
+	public sealed class GooglePlayLicensingManager : AutoSingletonBehaviour<GooglePlayLicensingManager>
 	{
 		#region Fields
 

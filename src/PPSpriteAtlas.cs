@@ -1,0 +1,7 @@
+/// <summary>
+/// A texture bundle cut into sprites.
+/// </summary>
+public class PPSpriteAtlas : PPTextureBundle
+{
+	public PPSpriteInfo[] sprites;
+}
