@@ -389,7 +389,7 @@ public class PPTouchInfo
 		if (IsRetainedExclusive)
 			return null;
 		var t = Init (this);
-		t.Data.Exclusive = this;
+		t.Data.Exclusive = t;
 		return t;
 	}
 
