@@ -16,6 +16,8 @@ public abstract class Scene
 		Screen.width = 1024;
 		Screen.height = 768;
 		SystemInfo.graphicsDeviceVersion = "OpenGL ES 2.0";
+		Application.genuineCheckAvailable = false;
+		Application.genuine = true;
 		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "scripts-tests-" + Guid.NewGuid().ToString("N"));
 	}
 
