@@ -15,21 +15,13 @@ public class AndroidTests : Scene
 	[Fact]
 	public void PlatformUtilitiesReachTheJavaUtilities()
 	{
-		var output = new StringWriter();
-		var console = Console.Out;
-		Console.SetOut(output);
-		try
-		{
+		var output = Output(() => {
 			Assert.True(PlatformUtilities.OpenUrl("https://example.org/page"));
 			Assert.False(PlatformUtilities.OpenUrl("page"));
 			PlatformUtilities.Share("shot.png", "Look");
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("Opened https://example.org/page", output.ToString());
-		Assert.Contains("Shared shot.png: Look", output.ToString());
+		});
+		Assert.Contains("Opened https://example.org/page", output);
+		Assert.Contains("Shared shot.png: Look", output);
 		Assert.Equal(System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString(), PlatformUtilities.GetVersion());
 		Assert.EndsWith(Path.DirectorySeparatorChar.ToString(), PlatformUtilities.saveDataDirectory);
 		Assert.True(Directory.Exists(PlatformUtilities.saveDataDirectory));

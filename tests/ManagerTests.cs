@@ -36,20 +36,12 @@ public class ManagerTests : Scene
 		var alias = ScriptableObject.CreateInstance<PPAudioClipAlias>();
 		alias.Sound = new AudioClip { name = "beep" };
 		alias.SoundAlias = "click.wav";
-		var output = new StringWriter();
-		var console = Console.Out;
-		Console.SetOut(output);
-		try
-		{
+		var output = Output(() => {
 			alias.Play();
 			alias.IsEnabled = false;
 			alias.Play();
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Equal("AudioSource PPSoundManager plays beep at volume 1" + Environment.NewLine, output.ToString());
+		});
+		Assert.Equal("AudioSource PPSoundManager plays beep at volume 1" + Environment.NewLine, output);
 
 		var sound = alias.RequestSound();
 		Assert.Same(sound, alias.RequestSound());

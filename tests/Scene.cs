@@ -35,6 +35,25 @@ public abstract class Scene
 		return component;
 	}
 
+	/// <summary>
+	/// What the action writes to the console.
+	/// </summary>
+	protected static string Output(Action action)
+	{
+		var output = new StringWriter();
+		var console = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		return output.ToString();
+	}
+
 	protected static Camera AddCamera(float size, string tag = "MainCamera")
 	{
 		var camera = Add<Camera>(c => c.orthographicSize = size, "camera");

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -99,20 +98,13 @@ public class TextTests : Scene
 	[Fact]
 	public void TextMeshTakesTheDoubleSizeAndSizedFonts()
 	{
-		var output = new StringWriter();
-		var console = Console.Out;
-		Console.SetOut(output);
-		try
-		{
-			var missing = AddTextMesh("Missing+");
+		PPTextMesh missing = null;
+		var output = Output(() => {
+			missing = AddTextMesh("Missing+");
 			Host.RunFrame();
-			Assert.Equal(14, missing.textMesh.fontSize);
-			Assert.Contains("font Missing+14 is missing!", output.ToString());
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
+		});
+		Assert.Equal(14, missing.textMesh.fontSize);
+		Assert.Contains("font Missing+14 is missing!", output);
 
 		Screen.width = 2048;
 		Screen.height = 1536;
