@@ -159,6 +159,8 @@ public class PPBackgroundArea : MonoBehaviour, IPPOpacityControllable, IPPTextur
 			_mesh = null;
 		}
 		Init();
+		// The fresh quad is white and opaque, so the opacity is applied again once started.
+		if (_started) RecalculateOpacity();
 	}
 
 	void OnDisable ()
@@ -281,7 +283,7 @@ public class PPBackgroundArea : MonoBehaviour, IPPOpacityControllable, IPPTextur
 		Rect spriteArea = new Rect(- 0.5f * size.x, - 0.5f * size.y, size.x, size.y);
 		PPGraphicsCore.current.CorrectSpriteArea(ref spriteArea);
 		
-		Rect uvArea = new Rect(0f, 0f, 1f, 1f);
+		Rect uvArea = this.uvArea;
 		if (_material != null)
 			PPGraphicsCore.current.CorrectUVArea(ref uvArea, _material.mainTexture);
 		

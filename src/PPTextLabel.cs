@@ -338,7 +338,8 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
           }
         }
         // The limits keep their starting value when no quad was added. Otherwise every vertex is
-        // shifted only along x, by the amount the alignment picks.
+        // shifted only along x, by the amount the alignment picks. The limits already hold
+        // offset.x, so it is put back after the shift and moves the aligned text.
         if ((double) xMin != (double) float.MinValue)
         {
           float shift = 0.0f;
@@ -355,7 +356,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
               break;
           }
           for (int index = 0; index < vi; ++index)
-            vertices[index].x -= shift;
+            vertices[index].x -= shift - offset.x;
         }
         if ((UnityEngine.Object) this._mesh == (UnityEngine.Object) null)
         {

@@ -228,12 +228,12 @@ public class TimeController
 			
 			// Overshoot is clamped by passing exactly To.
 			if (time >= AnimationTime) {
-				animateCache.Push(this);
-				
 				if (Animation != null)
 					Animation(To);
 				// Dropped so the pooled object holds no delegate.
 				Animation = null;
+				// Pooled only now, so an Animate started from the callback takes another object.
+				animateCache.Push(this);
 				
 				return false;
 			}

@@ -13,6 +13,8 @@ public class LocalizationTests : Scene
 			e.locales[SystemLanguage.Russian] = new LocalizationInfo { language = SystemLanguage.Russian, code = "ru", title = "Russkiy" };
 			e.locales[SystemLanguage.German] = new LocalizationInfo { language = SystemLanguage.German, code = "de", title = "Deutsch" };
 			e.replacements.Add(new LocalizationReplacement { template = "%game%", value = "menu.name", isLocalized = true });
+			e.replacements.Add(new LocalizationReplacement { template = "%full%", value = "menu.full", isLocalized = true });
+			e.replacements.Add(new LocalizationReplacement { template = "%ver%", value = "2.1" });
 		};
 	}
 
@@ -26,6 +28,7 @@ public class LocalizationTests : Scene
 		Assert.Equal("Zvuk", Localization.GetMessage("menu.options.sound"));
 		Assert.Equal("Dobro pozhalovat v Pingvin", Localization.GetMessage("menu.welcome"));
 		Assert.Equal("Ochki: 5", Localization.GetMessageFormat("menu.score", 5));
+		Assert.Equal("Pingvin 2.1, 2.1", Localization.GetMessage("menu.about"));
 		Assert.Equal("<color=red>menu.nothing</color>", Localization.GetMessage("menu.nothing"));
 		Assert.Equal("none", Localization.GetMessageDefault("menu.nothing", "none"));
 

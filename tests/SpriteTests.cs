@@ -55,8 +55,12 @@ public class SpriteTests : Scene
 
 		background.backgroundSize = new Vector2(100f, 50f);
 		Assert.Equal(new Vector3(-50f, 25f, 0f), Vertices(background)[0]);
+		Assert.Equal(new Vector2(0.75f, 0.5f), background.GetComponent<MeshFilter>().sharedMesh.uv[2]);
 
 		background.opacity = 0.25f;
+		Assert.Equal(64, Alpha(background));
+		background.enabled = false;
+		background.enabled = true;
 		Assert.Equal(64, Alpha(background));
 		background.opacity = 0f;
 		Assert.False(background.GetComponent<MeshRenderer>().enabled);

@@ -56,6 +56,11 @@ public class TextTests : Scene
 		label.text = "A?B";
 		Assert.Equal(new[] { -34f, -18f, -18f, -34f, -16f, 0f, 0f, -16f }, Xs(label));
 		Assert.Equal(-11f, label.GetComponent<MeshFilter>().sharedMesh.vertices[0].y);
+		label.alignment = TextAlignment.Center;
+		label.offset = Vector2.zero;
+		var centred = Xs(label);
+		label.offset = new Vector2(100f, 0f);
+		Assert.Equal(centred.Select(x => x + 100f), Xs(label));
 
 		label.text = "A A";
 		Assert.Equal(1, label.GetComponent<MeshFilter>().sharedMesh.subMeshCount);

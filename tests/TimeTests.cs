@@ -78,4 +78,19 @@ public class TimeTests : Scene
 		Assert.False(animate.MoveNext());
 		Assert.Equal(new[] { 0f, 1f, 2.5f, 3f, 5f, 7.5f, 10f }, values);
 	}
+
+	[Fact]
+	public void AnAnimateStartedFromTheFinalCallbackRunsItsOwnValues()
+	{
+		var controller = TimeManager.current.DefaultController;
+		var values = new List<float>();
+		System.Collections.IEnumerator chained = null;
+		var first = controller.Animate(0f, 1f, 0f, v => { if (v == 1f) chained = controller.Animate(10f, 20f, 1f, values.Add); });
+		Assert.True(first.MoveNext());
+		Host.RunFrame(0.5f);
+		Assert.False(first.MoveNext());
+		while (chained.MoveNext())
+			Host.RunFrame(0.5f);
+		Assert.Equal(new[] { 10f, 15f, 20f }, values);
+	}
 }

@@ -167,10 +167,12 @@ namespace RalteNex
 						var sb = new StringBuilder (message);
 						for (int i = 0; i < _replacementsInternal.Count; i++) {
 							var r = _replacementsInternal [i];
+							// Only the templates that the message holds are resolved.
 							// Localized replacement values are resolved recursively through
 							// GetMessage. A template whose value contains that same template would
 							// recurse without end.
-							sb.Replace (r.template, r.isLocalized ? GetMessage (r.value) : r.value);
+							if (message.IndexOf (r.template) >= 0)
+								sb.Replace (r.template, r.isLocalized ? GetMessage (r.value) : r.value);
 						}
 						message = sb.ToString ();
 					}
