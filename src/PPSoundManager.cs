@@ -91,7 +91,9 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
 			PPSoundClip clip;
 			if (!_clips.TryGetValue(path, out clip))
 			{
-				clip = new PPSoundClip { path = path, loader = new WWW("file://" + path) };
+				// On Android the streaming assets path is already an address (jar:file://...).
+				var url = path.Contains("://") ? path : "file://" + path;
+				clip = new PPSoundClip { path = path, loader = new WWW(url) };
 				clip.audio = clip.loader.audioClip;
 				_clips[path] = clip;
 			}

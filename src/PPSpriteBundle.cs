@@ -26,8 +26,8 @@ public class PPSpriteBundle : ScriptableObject
 	}
 
 	/// <summary>
-	/// Acquires the animation's atlas material now and leaves its release to AutoReleaseManager, so
-	/// it lives until the next frame.
+	/// Acquires the animation's atlas material now and leaves its release to AutoReleaseManager's
+	/// next Update, which may come later in this same frame.
 	/// </summary>
 	public void PreloadAnimation (string name)
 	{

@@ -186,7 +186,9 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 			--iTouch;
 		}
 
-		SyncMouse ();
+		// On a phone Unity also reports the first finger as the mouse, so only a real mouse counts.
+		if (Input.mousePresent)
+			SyncMouse ();
 
 		// Escape counts as a cancel for only the topmost enabled layer that accepts cancels. Every
 		// other layer has Canceled cleared.
@@ -278,8 +280,10 @@ public class PPTouchManager : AutoSingletonBehaviour<PPTouchManager>, IComparer<
 		var hovered = false;
 		for (int iLayers = _layers.Count - 1; iLayers >= 0; iLayers--) {
 			var layer = _layers [iLayers];
-			var localPosition = layer.camera.ScreenToWorldPoint (position);
-			if (hovered || !layer.IsEnabled || (layer.AreaCheckDelegate != null && !layer.AreaCheckDelegate (localPosition))) {
+			// As in AddTouch, the camera is read only for an enabled layer.
+			var accepts = !hovered && layer.IsEnabled;
+			var localPosition = accepts ? layer.camera.ScreenToWorldPoint (position) : Vector3.zero;
+			if (!accepts || (layer.AreaCheckDelegate != null && !layer.AreaCheckDelegate (localPosition))) {
 				if (layer.Hover != null)
 					layer.Hover.Release ();
 				layer.Hover = null;

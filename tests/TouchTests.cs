@@ -153,6 +153,7 @@ public class TouchTests : Scene
 		var top = manager.CreateLayer(50f);
 		top.AreaCheckDelegate = p => p.x > 0f;
 
+		Input.mousePresent = true;
 		Input.mousePosition = new Vector3(700f, 432f, 0f);
 		Input.SetMouseButton(true);
 		Frame();
@@ -175,6 +176,21 @@ public class TouchTests : Scene
 		Frame();
 		Assert.Null(top.Hover);
 		Assert.Equal(new Vector2(-412f, 48f), bottom.Hover.Position);
+	}
+
+	[Fact]
+	public void WithoutAMouseATouchReachesItsLayerOnceAndNothingHovers()
+	{
+		var layer = manager.CreateLayer();
+		Input.mousePosition = new Vector3(10f, 10f, 0f);
+		Input.SetMouseButton(true);
+		Frame(T(0, 10f, 10f, TouchPhase.Began));
+		Assert.Single(layer.Touches);
+		Assert.All(manager.layers, l => Assert.Null(l.Hover));
+
+		Object.DestroyImmediate(camera.gameObject);
+		Frame();
+		Assert.Single(layer.Touches);
 	}
 
 	[Fact]

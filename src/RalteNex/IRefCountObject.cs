@@ -1,7 +1,7 @@
 namespace RalteNex
 {
 	/// <summary>
-	/// An object that counts its users; AutoReleaseManager drops one use for it a frame later.
+	/// An object that counts its users; AutoReleaseManager drops one use for it in its next Update.
 	/// </summary>
 	public interface IRefCountObject
 	{

@@ -60,6 +60,11 @@ namespace UnityEngine
 		public static Vector3 mousePosition { get; set; }
 
 		/// <summary>
+		/// False, as on a phone, unless the host says a mouse is there.
+		/// </summary>
+		public static bool mousePresent { get; set; }
+
+		/// <summary>
 		/// Holds or lets go of the left button (the only one here).
 		/// </summary>
 		public static void SetMouseButton(bool held)
@@ -93,6 +98,7 @@ namespace UnityEngine
 		{
 			EndFrame();
 			_button = _buttonBefore = false;
+			mousePresent = false;
 		}
 	}
 

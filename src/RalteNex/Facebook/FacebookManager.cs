@@ -7,7 +7,7 @@ namespace RalteNex.Facebook
 	/// Global singleton whose Configure and LogAchievement return at once without using their
 	/// arguments.
 	/// </summary>
-	public sealed class FacebookManager : AutoSingletonBehaviour<FacebookManager>
+	public sealed class FacebookManager : GlobalSingletonBehaviour<FacebookManager>
 	{
 		#region Fields
 

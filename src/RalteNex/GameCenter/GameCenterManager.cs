@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace RalteNex.GameCenter
 {
-	public class GameCenterManager : AutoSingletonBehaviour<GameCenterManager>
+	public class GameCenterManager : GlobalSingletonBehaviour<GameCenterManager>
 	{
 		#region Fields
 

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace RalteNex.GooglePlay
 {
-	public sealed class GooglePlayLicensingManager : AutoSingletonBehaviour<GooglePlayLicensingManager>
+	public sealed class GooglePlayLicensingManager : GlobalSingletonBehaviour<GooglePlayLicensingManager>
 	{
 		#region Fields
 

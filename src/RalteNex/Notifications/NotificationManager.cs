@@ -5,7 +5,7 @@ namespace RalteNex.Notifications
 	/// <summary>
 	/// Global singleton whose Register, schedule and cancel calls return without acting.
 	/// </summary>
-	public sealed class NotificationManager : AutoSingletonBehaviour<NotificationManager>
+	public sealed class NotificationManager : GlobalSingletonBehaviour<NotificationManager>
 	{
 		#region Constructors
 
