@@ -185,6 +185,12 @@ public class PPBackgroundArea : MonoBehaviour, IPPOpacityControllable, IPPTextur
 			_mesh = null;
 		}
 	}
+
+	void OnDestroy ()
+	{
+		if (opacityController != null)
+			opacityController.Unregister(this);
+	}
 	
 	void Init ()
 	{

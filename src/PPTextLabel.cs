@@ -98,7 +98,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     }
     set
     {
-      if (this._color == value)
+      if (this.color == value)
         return;
       this._colorChanged = true;
       this._color = value;
@@ -116,7 +116,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     }
     set
     {
-      if ((double) this._opacity == (double) value)
+      if ((double) this.opacity == (double) value)
         return;
       this._opacityChanged = true;
       this._opacity = value;
@@ -134,7 +134,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     }
     set
     {
-      if (this._scale == value)
+      if (this.scale == value)
         return;
       this._scaleChanged = true;
       this._scale = value;
@@ -152,7 +152,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     }
     set
     {
-      if (this._offset == value)
+      if (this.offset == value)
         return;
       this._offsetChanged = true;
       this._offset = value;
@@ -221,7 +221,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     if (!(bool) (UnityEngine.Object) this._mesh)
       return;
     // The mesh is HideAndDontSave, so it is destroyed here by hand.
-    UnityEngine.Object.Destroy((UnityEngine.Object) this._mesh);
+    UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._mesh);
     this._mesh = (Mesh) null;
   }
 
@@ -261,7 +261,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       this._renderer.sharedMaterials = PPTextLabel.zeroMaterial;
       this._renderer.sharedMaterial = (Material) null;
       if ((bool) (UnityEngine.Object) this._mesh)
-        UnityEngine.Object.Destroy((UnityEngine.Object) this._mesh);
+        UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._mesh);
       this._mesh = (Mesh) null;
     }
     else
@@ -289,7 +289,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
           this._filter.sharedMesh = (Mesh) null;
           this._renderer.sharedMaterial = (Material) null;
           this._renderer.sharedMaterials = PPTextLabel.zeroMaterial;
-          UnityEngine.Object.Destroy((UnityEngine.Object) this._mesh);
+          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._mesh);
           this._mesh = (Mesh) null;
         }
       }

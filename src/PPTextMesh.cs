@@ -256,7 +256,8 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       this._renderer.sharedMaterial = material;
     if ((UnityEngine.Object) this.textMesh.font != (UnityEngine.Object) font)
       this.textMesh.font = font;
-    this.RecalculateOpacity(false);
+    // Forced, so rich text built before Start reaches the mesh even where no alpha digit changes.
+    this.RecalculateOpacity(true);
     this._started = true;
   }
 
@@ -379,8 +380,8 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   }
 
   /// <summary>
-  /// Reads one lowercase hex digit. Characters below '0' read as 0, and characters above 'f' read
-  /// as 15.
+  /// Reads one hex digit of either case. Characters below '0' read as 0, and characters above 'f'
+  /// read as 15.
   /// </summary>
   private static int CharToNum(char c)
   {
@@ -389,7 +390,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     if (c <= '9')
       return (int) c - 48;
     if (c < 'a')
-      return 10;
+      return c >= 'A' && c <= 'F' ? (int) c - 65 + 10 : 10;
     return c <= 'f' ? (int) c - 97 + 10 : 15;
   }
 

@@ -161,5 +161,9 @@ public class SpriteTests : Scene
 		Object.DestroyImmediate(sprite.gameObject);
 		controller.opacity = 0f;
 		Assert.False(background.GetComponent<MeshRenderer>().enabled);
+		var renderer = background.GetComponent<MeshRenderer>();
+		Object.DestroyImmediate(background.gameObject);
+		controller.opacity = 1f;
+		Assert.False(renderer.enabled);
 	}
 }

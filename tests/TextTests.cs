@@ -25,7 +25,9 @@ public class TextTests : Scene
 		controller.opacity = 0.5f;
 		var font = Font();
 		var label = Add<PPTextLabel>(l => { l.font = font; l.startText = "AB"; l.startColor = new Color(1f, 0f, 0f); l.opacityController = controller; });
+		var hidden = Add<PPTextLabel>(l => { l.font = font; l.startText = "AB"; l.opacity = 0f; });
 		Host.RunFrame();
+		Assert.False(hidden.GetComponent<MeshRenderer>().enabled);
 
 		var mesh = label.GetComponent<MeshFilter>().sharedMesh;
 		Assert.Equal(new[] { -7.5f, 0.5f, 0.5f, -7.5f, -0.5f, 7.5f, 7.5f, -0.5f }, Xs(label));
@@ -155,7 +157,10 @@ public class TextTests : Scene
 	{
 		var text = AddTextMesh("Rich", t => { t.richTextOpacity = true; t.startOpacity = 0.5f; });
 		text.text = "<color=#abc>a</color><color=#aabbcc>b</color><color=#12>c</color>";
+		var opaque = AddTextMesh("Rich", t => t.richTextOpacity = true);
+		opaque.text = "<color=#abc>a</color>";
 		Host.RunFrame();
+		Assert.Equal("<color=#aabbccff>a</color>", opaque.textMesh.text);
 		Assert.Equal("<color=#aabbcc80>a</color><color=#aabbcc80>b</color><color=#12>c</color>", text.textMesh.text);
 		Assert.Equal("<color=#abc>a</color><color=#aabbcc>b</color><color=#12>c</color>", text.text);
 

@@ -75,7 +75,8 @@ namespace RalteNex
 					}
 				}
 
-				if (_currentLocale == value)
+				// The same locale returns early, unless an explicit choice of it is not yet saved.
+				if (_currentLocale == value && (!saving || PlayerPrefs.GetString ("Language") == info.code))
 					return;
 
 				_currentLocale = value;
