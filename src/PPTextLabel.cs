@@ -116,7 +116,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     }
     set
     {
-      if ((double) this.opacity == (double) value)
+      if (this.opacity == value)
         return;
       this._opacityChanged = true;
       this._opacity = value;
@@ -185,8 +185,8 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       this._opacityChanged = true;
       this._opacity = this.startOpacity;
     }
-    if ((UnityEngine.Object) this.opacityController != (UnityEngine.Object) null)
-      this.opacityController.Register((IPPOpacityControllable) this);
+    if (this.opacityController != null)
+      this.opacityController.Register(this);
     if (!this._scaleChanged)
     {
       this._scaleChanged = true;
@@ -198,10 +198,10 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       this._offset = this.startOffset;
     }
     this._filter = this.GetComponent<MeshFilter>();
-    if (!(bool) (UnityEngine.Object) this._filter)
+    if (!this._filter)
       this._filter = this.gameObject.AddComponent<MeshFilter>();
     this._renderer = this.GetComponent<MeshRenderer>();
-    if (!(bool) (UnityEngine.Object) this._renderer)
+    if (!this._renderer)
       this._renderer = this.gameObject.AddComponent<MeshRenderer>();
     // Text quads are flat, so shadows are turned off.
     this._renderer.castShadows = false;
@@ -216,13 +216,13 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
 
   private void OnDestroy()
   {
-    if ((UnityEngine.Object) this.opacityController != (UnityEngine.Object) null)
-      this.opacityController.Unregister((IPPOpacityControllable) this);
-    if (!(bool) (UnityEngine.Object) this._mesh)
+    if (this.opacityController != null)
+      this.opacityController.Unregister(this);
+    if (!this._mesh)
       return;
     // The mesh is HideAndDontSave, so it is destroyed here by hand.
-    UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._mesh);
-    this._mesh = (Mesh) null;
+    UnityEngine.Object.DestroyImmediate(this._mesh);
+    this._mesh = null;
   }
 
   /// <summary>
@@ -233,18 +233,18 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   private void RecalculateOpacity()
   {
     this._effectiveOpacity = PPUtilities.Mul01(this._parentOpacity, this._opacity);
-    if ((double) this._effectiveOpacity == 0.0)
+    if (this._effectiveOpacity == 0f)
     {
       this._renderer.enabled = false;
     }
     else
     {
       this._renderer.enabled = true;
-      if (!((UnityEngine.Object) this._mesh != (UnityEngine.Object) null))
+      if (this._mesh == null)
         return;
       Color32[] colors32 = this._mesh.colors32;
       for (int index = colors32.Length - 1; index >= 0; --index)
-        colors32[index].a = (byte) Mathf.Clamp(Mathf.FloorToInt(256f * this._effectiveOpacity), 0, (int) byte.MaxValue);
+        colors32[index].a = (byte) Mathf.Clamp(Mathf.FloorToInt(256f * this._effectiveOpacity), 0, byte.MaxValue);
       this._mesh.colors32 = colors32;
     }
   }
@@ -255,14 +255,14 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   private void RebuildText()
   {
     string text = this.text;
-    if (!(bool) (UnityEngine.Object) this.font || string.IsNullOrEmpty(text))
+    if (!this.font || string.IsNullOrEmpty(text))
     {
-      this._filter.sharedMesh = (Mesh) null;
+      this._filter.sharedMesh = null;
       this._renderer.sharedMaterials = PPTextLabel.zeroMaterial;
-      this._renderer.sharedMaterial = (Material) null;
-      if ((bool) (UnityEngine.Object) this._mesh)
-        UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._mesh);
-      this._mesh = (Mesh) null;
+      this._renderer.sharedMaterial = null;
+      if (this._mesh)
+        UnityEngine.Object.DestroyImmediate(this._mesh);
+      this._mesh = null;
     }
     else
     {
@@ -284,13 +284,13 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       // If only whitespace or unknown characters are left, there is nothing to draw.
       if (glyphCount == 0)
       {
-        if ((UnityEngine.Object) this._mesh != (UnityEngine.Object) null)
+        if (this._mesh != null)
         {
-          this._filter.sharedMesh = (Mesh) null;
-          this._renderer.sharedMaterial = (Material) null;
+          this._filter.sharedMesh = null;
+          this._renderer.sharedMaterial = null;
           this._renderer.sharedMaterials = PPTextLabel.zeroMaterial;
-          UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._mesh);
-          this._mesh = (Mesh) null;
+          UnityEngine.Object.DestroyImmediate(this._mesh);
+          this._mesh = null;
         }
       }
       else
@@ -325,7 +325,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
             // Kerning is looked up against the previous character of the string, even when that
             // character is not in the font.
             if (charIndex > 0)
-              x += (float) fontData.GetKerning(text[charIndex - 1], key) * this._scale.x;
+              x += fontData.GetKerning(text[charIndex - 1], key) * this._scale.x;
             // Whitespace only moves the pen forward. It adds no quad.
             if (!char.IsWhiteSpace(key))
             {
@@ -334,13 +334,13 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
               this.AppendSprite(x + offset.x, y + offset.y, c, fontData, vertices, uvs, pageTriangles, ref vi, ref ti, ref xMax, ref xMin);
               pageCounts[c.TexturePage] = ti;
             }
-            x += (float) c.XAdvance * this._scale.x;
+            x += c.XAdvance * this._scale.x;
           }
         }
         // The limits keep their starting value when no quad was added. Otherwise every vertex is
         // shifted only along x, by the amount the alignment picks. The limits already hold
         // offset.x, so it is put back after the shift and moves the aligned text.
-        if ((double) xMin != (double) float.MinValue)
+        if (xMin != float.MinValue)
         {
           float shift = 0.0f;
           switch (this.alignment)
@@ -352,13 +352,13 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
               shift = xMin;
               break;
             case TextAlignment.Center:
-              shift = (float) (0.5 * ((double) xMin + (double) xMax));
+              shift = 0.5f * (xMin + xMax);
               break;
           }
           for (int index = 0; index < vi; ++index)
             vertices[index].x -= shift - offset.x;
         }
-        if ((UnityEngine.Object) this._mesh == (UnityEngine.Object) null)
+        if (this._mesh == null)
         {
           this._mesh = new Mesh();
           // The mesh is built at runtime, so it is kept out of the scene and out of saving.
@@ -370,10 +370,10 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
         this._mesh.uv = uvs;
         Color32[] colors = new Color32[vertices.Length];
         Vector3[] normals = new Vector3[vertices.Length];
-        Color32 color32 = (Color32) this._color;
+        Color32 color32 = this._color;
         // Uses the same alpha formula as RecalculateOpacity, so a later opacity change gives the
         // same result.
-        color32.a = (byte) Mathf.Clamp(Mathf.FloorToInt(256f * this._effectiveOpacity), 0, (int) byte.MaxValue);
+        color32.a = (byte) Mathf.Clamp(Mathf.FloorToInt(256f * this._effectiveOpacity), 0, byte.MaxValue);
         for (int index = vertices.Length - 1; index >= 0; --index)
         {
           colors[index] = color32;
@@ -411,7 +411,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
         }
         else
         {
-          this._renderer.sharedMaterial = (Material) null;
+          this._renderer.sharedMaterial = null;
           Material[] materialArray = new Material[pageCount];
           submesh = 0;
           for (int index = 0; index < triangles.Length; ++index)
@@ -445,29 +445,29 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     ref float xMin,
     ref float xMax)
   {
-    x += (float) c.Offset.X * this._scale.x;
+    x += c.Offset.X * this._scale.x;
     // Font y grows downward from the line top, so the quad's bottom edge is pen y minus (offset +
     // height), scaled.
-    y -= ((float) c.Offset.Y + (float) c.Height) * this._scale.y;
+    y -= (c.Offset.Y + c.Height) * this._scale.y;
     vertices[vi].Set(x, y, 0.0f);
-    vertices[vi + 1].Set(x + (float) c.Width * this._scale.x, y, 0.0f);
-    vertices[vi + 2].Set(x + (float) c.Width * this._scale.x, y + (float) c.Height * this._scale.y, 0.0f);
-    vertices[vi + 3].Set(x, y + (float) c.Height * this._scale.y, 0.0f);
-    if ((double) vertices[vi].x > (double) xMax)
+    vertices[vi + 1].Set(x + c.Width * this._scale.x, y, 0.0f);
+    vertices[vi + 2].Set(x + c.Width * this._scale.x, y + c.Height * this._scale.y, 0.0f);
+    vertices[vi + 3].Set(x, y + c.Height * this._scale.y, 0.0f);
+    if (vertices[vi].x > xMax)
       xMax = vertices[vi].x;
-    if ((double) vertices[vi].x < (double) xMin)
+    if (vertices[vi].x < xMin)
       xMin = vertices[vi].x;
-    if ((double) vertices[vi + 1].x > (double) xMax)
+    if (vertices[vi + 1].x > xMax)
       xMax = vertices[vi + 1].x;
-    if ((double) vertices[vi + 1].x < (double) xMin)
+    if (vertices[vi + 1].x < xMin)
       xMin = vertices[vi + 1].x;
-    float u = (float) c.Bounds.X / (float) f.TextureSize.Width;
+    float u = (float) c.Bounds.X / f.TextureSize.Width;
     // Bitmap font bounds count from the top of the texture, but UV v counts from the bottom, so v
     // is flipped. For example, a texture size of 256 with bounds y 0 and height 32 gives v = 0.875
     // and vHeight = 0.125.
-    float v = 1f - (float) (c.Bounds.Y + c.Bounds.Height) / (float) f.TextureSize.Height;
-    float uWidth = (float) c.Bounds.Width / (float) f.TextureSize.Width;
-    float vHeight = (float) c.Bounds.Height / (float) f.TextureSize.Height;
+    float v = 1f - (float) (c.Bounds.Y + c.Bounds.Height) / f.TextureSize.Height;
+    float uWidth = (float) c.Bounds.Width / f.TextureSize.Width;
+    float vHeight = (float) c.Bounds.Height / f.TextureSize.Height;
     uvs[vi].Set(u, v);
     uvs[vi + 1].Set(u + uWidth, v);
     uvs[vi + 2].Set(u + uWidth, v + vHeight);
