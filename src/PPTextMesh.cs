@@ -28,13 +28,13 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   /// Shared by all instances. Keyed by font name, or by font name plus size for fonts whose name
   /// ends in '+'.
   /// </summary>
-  private static Dictionary<string, PPTextMesh.FontData> _fontCache = new Dictionary<string, PPTextMesh.FontData>();
+  private static Dictionary<string, FontData> _fontCache = new Dictionary<string, FontData>();
   private float _parentOpacity = 1f;
   private float _effectiveOpacity = 1f;
   private StringBuilder _alphaTextBuilder;
   private string _alphaText;
-  private List<PPTextMesh.AlphaPosition> _alphaPositions;
-  private PPTextMesh.MaterialData _specialMaterialData;
+  private List<AlphaPosition> _alphaPositions;
+  private MaterialData _specialMaterialData;
 
   void IPPOpacityControllable.ControllerOpacityChanged(float value)
   {
@@ -55,7 +55,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     {
       this._opacityChanged = true;
       value = Mathf.Clamp01(value);
-      if ((double) value == (double) this._opacity)
+      if (value == this._opacity)
         return;
       this._opacity = value;
       if (!this._started)
@@ -70,7 +70,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     {
       // The TextMesh alpha carries opacity, so color always reads with alpha 1, and setting it
       // keeps the current alpha.
-      if ((UnityEngine.Object) this.textMesh == (UnityEngine.Object) null)
+      if (this.textMesh == null)
         return Color.clear;
       Color color = this.textMesh.color;
       color.a = 1f;
@@ -78,7 +78,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     }
     set
     {
-      if ((UnityEngine.Object) this.textMesh == (UnityEngine.Object) null)
+      if (this.textMesh == null)
         return;
       value.a = this.textMesh.color.a;
       this.textMesh.color = value;
@@ -91,14 +91,14 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     {
       // In rich-opacity mode this returns the text as given, not the rewritten text with alpha
       // digits.
-      return (UnityEngine.Object) this.textMesh != (UnityEngine.Object) null ? (this.richTextOpacity ? this._alphaText : this.textMesh.text) : (string) null;
+      return this.textMesh != null ? (this.richTextOpacity ? this._alphaText : this.textMesh.text) : null;
     }
     set
     {
       // Setting the text also loads the TextMesh lazily. With rich opacity, the mesh text is only
       // rewritten when the new value has color tags and Start has run. Before Start, the stored
       // builder is used later.
-      if (!((UnityEngine.Object) this.textMesh != (UnityEngine.Object) null))
+      if (this.textMesh == null)
         return;
       if (this.richTextOpacity)
       {
@@ -121,7 +121,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       {
         this._textMeshLoaded = true;
         this._textMesh = this.GetComponent<TextMesh>();
-        if ((UnityEngine.Object) this._textMesh != (UnityEngine.Object) null)
+        if (this._textMesh != null)
         {
           if (this.richTextOpacity)
             this.AssignRichOpacityText(this.isLocalized ? RalteNex.Localization.GetMessage(this._textMesh.text) : this._textMesh.text);
@@ -142,7 +142,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   {
     // Hides the text until Start works out the real opacity. If the component is missing, the next
     // access tries to load it again.
-    if ((UnityEngine.Object) this.textMesh != (UnityEngine.Object) null)
+    if (this.textMesh != null)
     {
       Color color = this.textMesh.color;
       color.a = 0.0f;
@@ -160,15 +160,15 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       return;
     if (!this._opacityChanged)
       this._opacity = Mathf.Clamp01(this.startOpacity);
-    if ((UnityEngine.Object) this.opacityController != (UnityEngine.Object) null)
-      this.opacityController.Register((IPPOpacityControllable) this);
+    if (this.opacityController != null)
+      this.opacityController.Register(this);
     this._renderer = this.renderer;
     Font font = this.textMesh.font;
     int fontSize = this.textMesh.fontSize;
     Material material = this._renderer.sharedMaterial;
     if (AutoSingletonBehaviour<PPGraphicsCore>.current.isRetina)
     {
-      if ((UnityEngine.Object) this.doubleSizeFont != (UnityEngine.Object) null)
+      if (this.doubleSizeFont != null)
       {
         font = this.doubleSizeFont;
         material = font.material;
@@ -179,7 +179,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       if (fontSize > 0)
         fontSize *= 2;
       this.textMesh.characterSize *= 0.5f;
-      if ((UnityEngine.Object) this.doubleSizeFontMaterial != (UnityEngine.Object) null)
+      if (this.doubleSizeFontMaterial != null)
         material = this.doubleSizeFontMaterial;
     }
     if (fontSize > 0)
@@ -190,19 +190,19 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       if (name.EndsWith("+"))
       {
         string key = name + fontSize.ToString();
-        PPTextMesh.FontData fontData;
+        FontData fontData;
         if (!PPTextMesh._fontCache.TryGetValue(key, out fontData))
         {
           // Failed loads are cached too, as a null font, so Resources is not searched again. The
           // warning below still appears each time.
-          PPTextMesh._fontCache[key] = fontData = new PPTextMesh.FontData()
+          PPTextMesh._fontCache[key] = fontData = new FontData()
           {
             font = (Font) Resources.Load("Fonts/" + key)
           };
-          if ((UnityEngine.Object) fontData.font != (UnityEngine.Object) null)
+          if (fontData.font != null)
             AutoSingletonBehaviour<PPGraphicsCore>.current.CorrectMaterialTextureOffset(fontData.font.material, "_MainTex");
         }
-        if ((UnityEngine.Object) fontData.font != (UnityEngine.Object) null)
+        if (fontData.font != null)
         {
           // A pre-rendered font has its size built in, so fontSize is set to 0 and the style to
           // Normal.
@@ -212,33 +212,33 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
           this.textMesh.fontStyle = FontStyle.Normal;
         }
         else
-          Debug.LogWarning((object) (this.name + ": font " + key + " is missing!"));
+          Debug.LogWarning(this.name + ": font " + key + " is missing!");
       }
     }
     // Only when the material is still the font's own. An explicit double-size material takes
     // priority over baseMaterial.
-    if ((bool) (UnityEngine.Object) this.baseMaterial && (UnityEngine.Object) material == (UnityEngine.Object) font.material)
+    if (this.baseMaterial && material == font.material)
     {
-      PPTextMesh.FontData fontData;
+      FontData fontData;
       if (!PPTextMesh._fontCache.TryGetValue(font.name, out fontData))
-        PPTextMesh._fontCache[font.name] = fontData = new PPTextMesh.FontData()
+        PPTextMesh._fontCache[font.name] = fontData = new FontData()
         {
           font = font,
-          customMaterials = new Dictionary<int, PPTextMesh.MaterialData>(1)
+          customMaterials = new Dictionary<int, MaterialData>(1)
         };
       int instanceId = this.baseMaterial.GetInstanceID();
-      PPTextMesh.MaterialData materialData = (PPTextMesh.MaterialData) null;
+      MaterialData materialData = null;
       if (fontData.customMaterials == null)
       {
-        fontData.customMaterials = new Dictionary<int, PPTextMesh.MaterialData>(1);
+        fontData.customMaterials = new Dictionary<int, MaterialData>(1);
         // FontData is a struct, so it has to be written back for the new dictionary to be kept.
         PPTextMesh._fontCache[font.name] = fontData;
       }
       // One copy of baseMaterial for each font and base material pair, shared by all instances and
       // reference-counted. It takes the font atlas texture and its offset and scale.
       if (!fontData.customMaterials.TryGetValue(instanceId, out materialData))
-        fontData.customMaterials[instanceId] = materialData = new PPTextMesh.MaterialData();
-      if ((UnityEngine.Object) materialData.material == (UnityEngine.Object) null)
+        fontData.customMaterials[instanceId] = materialData = new MaterialData();
+      if (materialData.material == null)
       {
         materialData.material = new Material(this.baseMaterial);
         materialData.material.mainTexture = fontData.font.material.mainTexture;
@@ -252,9 +252,9 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     // Values are only assigned when they differ, so setting them does not cause unneeded rebuilds.
     if (this.textMesh.fontSize != fontSize)
       this.textMesh.fontSize = fontSize;
-    if ((UnityEngine.Object) this._renderer.sharedMaterial != (UnityEngine.Object) material)
+    if (this._renderer.sharedMaterial != material)
       this._renderer.sharedMaterial = material;
-    if ((UnityEngine.Object) this.textMesh.font != (UnityEngine.Object) font)
+    if (this.textMesh.font != font)
       this.textMesh.font = font;
     // Forced, so rich text built before Start reaches the mesh even where no alpha digit changes.
     this.RecalculateOpacity(true);
@@ -268,15 +268,15 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     if (this._specialMaterialData != null)
     {
       --this._specialMaterialData.refCount;
-      if (this._specialMaterialData.refCount <= 0 && (bool) (UnityEngine.Object) this._specialMaterialData.material)
+      if (this._specialMaterialData.refCount <= 0 && this._specialMaterialData.material)
       {
-        UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this._specialMaterialData.material);
-        this._specialMaterialData.material = (Material) null;
+        UnityEngine.Object.DestroyImmediate(this._specialMaterialData.material);
+        this._specialMaterialData.material = null;
       }
     }
-    if (!((UnityEngine.Object) this.opacityController != (UnityEngine.Object) null))
+    if (this.opacityController == null)
       return;
-    this.opacityController.Unregister((IPPOpacityControllable) this);
+    this.opacityController.Unregister(this);
   }
 
   /// <summary>
@@ -312,7 +312,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     else if (this._alphaTextBuilder.Capacity < capacity)
       this._alphaTextBuilder.Capacity = capacity;
     if (this._alphaPositions == null)
-      this._alphaPositions = new List<PPTextMesh.AlphaPosition>(tagCount);
+      this._alphaPositions = new List<AlphaPosition>(tagCount);
     else if (this._alphaPositions.Capacity < tagCount)
       this._alphaPositions.Capacity = tagCount;
     int position = 0;
@@ -367,10 +367,10 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       // and an originalAlpha of about 0.502.
       int alphaIndex = this._alphaTextBuilder.Length - 3;
       int alpha = PPTextMesh.CharToNum(this._alphaTextBuilder[alphaIndex]) * 16 + PPTextMesh.CharToNum(this._alphaTextBuilder[alphaIndex + 1]);
-      this._alphaPositions.Add(new PPTextMesh.AlphaPosition()
+      this._alphaPositions.Add(new AlphaPosition()
       {
         index = alphaIndex,
-        originalAlpha = alpha == 0 ? 0.0f : (alpha == (int) byte.MaxValue ? 1f : (float) alpha / (float) byte.MaxValue)
+        originalAlpha = alpha == 0 ? 0.0f : (alpha == byte.MaxValue ? 1f : (float) alpha / byte.MaxValue)
       });
       position = tagEnd + 1;
     }
@@ -388,10 +388,10 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     if (c < '0')
       return 0;
     if (c <= '9')
-      return (int) c - 48;
+      return c - '0';
     if (c < 'a')
-      return c >= 'A' && c <= 'F' ? (int) c - 65 + 10 : 10;
-    return c <= 'f' ? (int) c - 97 + 10 : 15;
+      return c >= 'A' && c <= 'F' ? c - 'A' + 10 : 10;
+    return c <= 'f' ? c - 'a' + 10 : 15;
   }
 
   /// <summary>
@@ -402,8 +402,8 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     if (num < 0)
       return '0';
     if (num < 10)
-      return (char) (48 + num);
-    return num < 16 ? (char) (97 + num - 10) : 'f';
+      return (char) ('0' + num);
+    return num < 16 ? (char) ('a' + num - 10) : 'f';
   }
 
   /// <summary>
@@ -413,8 +413,8 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   private void RecalculateOpacity(bool forceText)
   {
     this._effectiveOpacity = PPUtilities.Mul01(this._parentOpacity, this.opacity);
-    if ((UnityEngine.Object) this._renderer != (UnityEngine.Object) null)
-      this._renderer.enabled = (double) this._effectiveOpacity != 0.0;
+    if (this._renderer != null)
+      this._renderer.enabled = this._effectiveOpacity != 0f;
     Color color = this.textMesh.color;
     color.a = this._effectiveOpacity;
     this.textMesh.color = color;
@@ -423,14 +423,14 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
     bool changed = false;
     for (int positionIndex = 0; positionIndex < this._alphaPositions.Count; ++positionIndex)
     {
-      PPTextMesh.AlphaPosition alphaPosition = this._alphaPositions[positionIndex];
+      AlphaPosition alphaPosition = this._alphaPositions[positionIndex];
       float t = PPUtilities.Mul01(this._effectiveOpacity, alphaPosition.originalAlpha);
-      int alpha = PPUtilities.LerpIntStrict(0, (int) byte.MaxValue, t);
+      int alpha = PPUtilities.LerpIntStrict(0, byte.MaxValue, t);
       int highIndex = alphaPosition.index;
       // Splits 0..255 into two lowercase hex digits, for example 200 becomes 'c' and '8'.
       int high = alpha / 16;
       char highChar = PPTextMesh.NumToChar(high);
-      if ((int) this._alphaTextBuilder[highIndex] != (int) highChar)
+      if (this._alphaTextBuilder[highIndex] != highChar)
       {
         this._alphaTextBuilder[highIndex] = highChar;
         changed = true;
@@ -438,7 +438,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
       int lowIndex = alphaPosition.index + 1;
       int low = alpha % 16;
       char lowChar = PPTextMesh.NumToChar(low);
-      if ((int) this._alphaTextBuilder[lowIndex] != (int) lowChar)
+      if (this._alphaTextBuilder[lowIndex] != lowChar)
       {
         this._alphaTextBuilder[lowIndex] = lowChar;
         changed = true;
@@ -460,7 +460,7 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque
   private struct FontData
   {
     public Font font;
-    public Dictionary<int, PPTextMesh.MaterialData> customMaterials;
+    public Dictionary<int, MaterialData> customMaterials;
   }
 
   private class MaterialData
