@@ -33,12 +33,12 @@ public class PPGraphicsCore : AutoSingletonBehaviour<PPGraphicsCore>
 		{
 			if (_platformTags == null)
 			{
-				List<string> temp = new List<string>(configuration.CountPlatformTags());
-				configuration.FillPlatformTags(temp);
+				List<string> tags = new List<string>(configuration.CountPlatformTags());
+				configuration.FillPlatformTags(tags);
 				// With no platform tags the list holds only "default", so it is never empty.
-				if (temp.Count == 0)
-					temp.Add(DefaultPlatformTag);
-				_platformTags = temp.ToArray();
+				if (tags.Count == 0)
+					tags.Add(DefaultPlatformTag);
+				_platformTags = tags.ToArray();
 			}
 			return _platformTags;
 		}
@@ -249,13 +249,12 @@ public class PPGraphicsCore : AutoSingletonBehaviour<PPGraphicsCore>
 		
 		float minSize = 0f;
 		
-		PPCamera ppCamera = camera;
-		if (ppCamera.retainOrthographicSize)
+		if (camera.retainOrthographicSize)
 			return;
 		
-		minSize = ppCamera.minOrthographicSize;
-		if (ppCamera.minOrthographicWidth > 0f)
-			minSize = Mathf.Max(minSize, ppCamera.minOrthographicWidth / cam.aspect);
+		minSize = camera.minOrthographicSize;
+		if (camera.minOrthographicWidth > 0f)
+			minSize = Mathf.Max(minSize, camera.minOrthographicWidth / cam.aspect);
 		
 		if (Mathf.Approximately(cam.orthographicSize, originalCameraSize))
 		{

@@ -14,12 +14,10 @@ namespace RalteNex
 
 		public static bool OpenUrl (string url)
 		{
-			bool rst;
 			// Each call disposes its AndroidJavaClass straight away and does not keep it cached.
 			using (var androidClass = new AndroidJavaClass ("com.belsafen.tech.util.Utilities")) {
-				rst = androidClass.CallStatic<bool> ("openUrl", url);
+				return androidClass.CallStatic<bool> ("openUrl", url);
 			}
-			return rst;
 		}
 
 		public static string GetVersion ()
