@@ -8,8 +8,7 @@ public class TimeManager : AutoSingletonBehaviour<TimeManager>
 
 	public TimeController DefaultController
 	{
-		// Index 0, which is TimeGroup.Master.
-		get { return defaultController ?? (defaultController = GetController(0)); }
+		get { return defaultController ?? (defaultController = GetController(TimeGroup.Master)); }
 	}
 		
 	/// <summary>
@@ -23,9 +22,8 @@ public class TimeManager : AutoSingletonBehaviour<TimeManager>
 		var c = controllers[i];
 		if (c == null)
 		{
-			var nc = new TimeController();
-			controllers[i] = nc;
-			c = nc;
+			c = new TimeController();
+			controllers[i] = c;
 		}
 		
 		return c;
