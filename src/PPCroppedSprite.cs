@@ -20,7 +20,7 @@ public class PPCroppedSprite : MonoBehaviour, IPPOpacityControllable, IPPTexture
 	public PPOpacityController opacityController;
 	public float startOpacity = 1f;
 
-	static readonly Vector2 identityScale = new Vector2(1f, 1f);
+	static readonly Vector2 identityScale = Vector2.one;
 
 	void IPPOpacityControllable.ControllerOpacityChanged (float value)
 	{

@@ -12,7 +12,7 @@ public class PPGraphicsConfiguration : ScriptableObject
 	public bool atlasMode;
 	public bool disableBlackBoxes;
 	public int targetFrameRate = 60;
-	public Vector2 defaultAspectRatio = new Vector3(4f, 3f);
+	public Vector2 defaultAspectRatio = new Vector2(4f, 3f);
 	public float defaultSize = 384f;
 	public bool adaptCameraSize;
 	public bool ceilCoordinates;
